@@ -60,20 +60,19 @@ namespace EasyDataEngine.SqlServer
         /// <param name="paras">sqlStr(存储过程/命令)的参数</param>
         public int ExecuteNonQuery(string sqlStr, CommandType ct, SqlParameter[] paras)
         {
-            conn = GetConn();
-            // This connection is closed only on success; if the command throws it stays open.
-            conn.Open();
             int result = 0;
-
-            using (cmd = new SqlCommand(sqlStr, conn))
+            using (conn = GetConn())
             {
-                cmd.CommandType = ct;
-                // A null paras array throws here, so pass an empty array when there are no
-                // parameters.
-                cmd.Parameters.AddRange(paras);
-                result = cmd.ExecuteNonQuery();
+                conn.Open();
+                using (cmd = new SqlCommand(sqlStr, conn))
+                {
+                    cmd.CommandType = ct;
+                    // A null paras array throws here, so pass an empty array when there are no
+                    // parameters.
+                    cmd.Parameters.AddRange(paras);
+                    result = cmd.ExecuteNonQuery();
+                }
             }
-            conn.Close();
             return result;
         }
 
