@@ -1,0 +1,75 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using EasyDataEngine.SqlServer;
+using Xunit;
+
+namespace EasyDataEngine.Tests
+{
+    /// <summary>
+    /// Runs against stubs/sqlserver.py on 127.0.0.1:1433, through App.config's "connStr".
+    /// </summary>
+    public class EasyDataEngineTests
+    {
+        private const CommandType Text = CommandType.Text;
+        private const CommandType Procedure = CommandType.StoredProcedure;
+        private readonly SQLHelper helper = new SQLHelper();
+
+        static EasyDataEngineTests()
+        {
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", typeof(EasyDataEngineTests).Assembly.Location + ".config");
+        }
+
+        private static SqlParameter[] Paras(string name, object value)
+        {
+            return new SqlParameter[] { new SqlParameter(name, value) };
+        }
+
+        [Fact]
+        public void GetConnFallsBackToConfigAndKeepsIt()
+        {
+            this.helper.ConnectionString = "";
+            Assert.Equal(1, this.helper.ExecuteQuery("SELECT 1 AS one", Text).Rows[0]["one"]);
+            Assert.Equal(ConfigurationManager.ConnectionStrings["connStr"].ConnectionString, this.helper.ConnectionString);
+        }
+
+        [Fact]
+        public void ExecuteNonQueryReturnsRowsAffected()
+        {
+            Assert.Equal(-1, this.helper.ExecuteNonQuery("CREATE TABLE cmd_items (name nvarchar(50), qty int)", Text));
+            Assert.Equal(2, this.helper.ExecuteNonQuery("INSERT INTO cmd_items VALUES ('a', 1), ('b', 2)", Text));
+            Assert.Equal(1, this.helper.ExecuteNonQuery("INSERT INTO cmd_items VALUES (@name, 3)", Text, Paras("@name", "c")));
+            this.helper.ExecuteNonQuery("CREATE PROCEDURE cmd_remove @qty int AS DELETE FROM cmd_items WHERE qty = @qty", Text);
+            this.helper.ExecuteNonQuery("CREATE PROCEDURE cmd_clear AS DELETE FROM cmd_items", Text);
+            Assert.Equal(1, this.helper.ExecuteNonQuery("cmd_remove", Procedure, Paras("@qty", 3)));
+            Assert.Equal(2, this.helper.ExecuteNonQuery("cmd_clear", Procedure));
+        }
+
+        [Fact]
+        public void ExecuteQueryLoadsTypedRows()
+        {
+            this.helper.ExecuteNonQuery("CREATE TABLE query_items (name nvarchar(50), qty bigint, price float)", Text);
+            this.helper.ExecuteNonQuery("INSERT INTO query_items VALUES ('a', 1, 1.5), ('b', 5000000000, NULL)", Text);
+            this.helper.ExecuteNonQuery("CREATE PROCEDURE query_all AS SELECT * FROM query_items ORDER BY qty", Text);
+            this.helper.ExecuteNonQuery("CREATE PROCEDURE query_above @qty int AS SELECT name FROM query_items WHERE qty > @qty", Text);
+            DataTable all = this.helper.ExecuteQuery("query_all", Procedure);
+            Assert.Equal(new object[] { "b", 5000000000L, DBNull.Value }, all.Rows[1].ItemArray);
+            Assert.Equal("b", this.helper.ExecuteQuery("query_above", Procedure, Paras("@qty", 1)).Rows[0]["name"]);
+            Assert.Equal(1.5, this.helper.ExecuteQuery("SELECT price FROM query_items WHERE name = @name", Text, Paras("@name", "a")).Rows[0][0]);
+            Assert.Equal(2, this.helper.ExecuteQuery("SELECT * FROM query_items", Text).Rows.Count);
+        }
+
+        [Fact]
+        public void FailingCommandsGiveBackTheirPooledConnections()
+        {
+            // App.config's connStr sets Max Pool Size=5.
+            for (int i = 0; i < 6; i++)
+            {
+                SqlException e = Assert.Throws<SqlException>(() => this.helper.ExecuteNonQuery("INSERT INTO pool_missing VALUES (@v)", Text, Paras("@v", i)));
+                Assert.Contains("no such table", e.Message);
+            }
+            Assert.Equal(-1, this.helper.ExecuteNonQuery("CREATE TABLE pool_items (v int)", Text, new SqlParameter[0]));
+        }
+    }
+}
