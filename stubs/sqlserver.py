@@ -4,6 +4,13 @@ Usage: python3 stubs/sqlserver.py [port]   (listens on 127.0.0.1, port 1433 by d
 import re, socket, sqlite3, struct, sys, threading
 
 db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None)
+db.executescript("""ATTACH ':memory:' AS INFORMATION_SCHEMA;
+CREATE VIEW INFORMATION_SCHEMA.TABLES AS SELECT name AS TABLE_NAME,
+ upper(replace(type, 'table', 'base table')) AS TABLE_TYPE FROM pragma_table_list
+ WHERE schema = 'main' AND type IN ('table', 'view') AND name NOT LIKE 'sqlite%';
+CREATE VIEW INFORMATION_SCHEMA.COLUMNS AS SELECT t.name AS TABLE_NAME, c.name AS COLUMN_NAME,
+ lower(trim(substr(c.type, 1, instr(c.type || '(', '(') - 1))) AS DATA_TYPE, c.cid + 1 AS ORDINAL_POSITION
+ FROM pragma_table_list t, pragma_table_info(t.name, 'main') c WHERE t.schema = 'main';""")
 lock = threading.Lock()
 procs = {}
 PROC = re.compile(r'\s*CREATE\s+PROC(?:EDURE)?\s+(\S+).*?\bAS\s(.*)', re.I | re.S)

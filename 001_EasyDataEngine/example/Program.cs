@@ -1,12 +1,14 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using EasyDataEngine;
 using EasyDataEngine.SqlServer;
 
 namespace EasyDataEngine.Example
 {
     /// <summary>
-    /// Runs SQLHelper against the server that App.config's "connStr" names.
+    /// Runs SQLHelper and SqlServerTableMetadata against the server that App.config's "connStr" names.
     /// </summary>
     public class Program
     {
@@ -27,6 +29,17 @@ namespace EasyDataEngine.Example
             foreach (DataRow row in dt.Rows)
             {
                 Console.WriteLine("  " + string.Join(", ", row.ItemArray));
+            }
+
+            SqlServerTableMetadata metadata = new SqlServerTableMetadata();
+            metadata.ConnectString = ConfigurationManager.ConnectionStrings["connStr"].ConnectionString;
+            foreach (string table in metadata.GetTableNameList())
+            {
+                Console.WriteLine("Table " + table + ":");
+                foreach (TableColumn column in metadata.GetTableColumns(table))
+                {
+                    Console.WriteLine("  " + column.Name + " " + column.Type + " -> " + metadata.GetCSharpVariableType(column.Type));
+                }
             }
         }
     }

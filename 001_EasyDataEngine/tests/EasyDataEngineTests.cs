@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using EasyDataEngine.SqlServer;
 using Xunit;
 
@@ -70,6 +72,34 @@ namespace EasyDataEngine.Tests
                 Assert.Contains("no such table", e.Message);
             }
             Assert.Equal(-1, this.helper.ExecuteNonQuery("CREATE TABLE pool_items (v int)", Text, new SqlParameter[0]));
+        }
+
+        [Fact]
+        public void ReadsTablesAndColumnsInOrder()
+        {
+            this.helper.ExecuteNonQuery("CREATE TABLE meta_people (id int, name nvarchar(50), born datetime)", Text);
+            SqlServerTableMetadata metadata = new SqlServerTableMetadata();
+            metadata.ConnectString = ConfigurationManager.ConnectionStrings["connStr"].ConnectionString;
+            Assert.Contains("meta_people", metadata.GetTableNameList());
+            Assert.Equal(new[] { "id int", "name nvarchar", "born datetime" }, metadata.GetTableColumns("meta_people").Select(c => c.Name + " " + c.Type));
+            Assert.Empty(metadata.GetTableColumns("meta_missing"));
+        }
+
+        [Fact]
+        public void MapsSqlServerTypesToCSharpTypes()
+        {
+            Dictionary<string, string> expected = new Dictionary<string, string>
+            {
+                { "BIGINT", "long" }, { "int", "int" }, { "smallint", "short" }, { "tinyint", "byte" }, { "bit", "bool" },
+                { "Money", "decimal" }, { "float", "double" }, { "real", "float" }, { "datetime2", "DateTime" },
+                { "datetimeoffset", "DateTimeOffset" }, { "time", "TimeSpan" }, { "nvarchar", "string" },
+                { "uniqueidentifier", "Guid" }, { "rowversion", "byte[]" }, { "sql_variant", "object" }
+            };
+            SqlServerTableMetadata metadata = new SqlServerTableMetadata();
+            foreach (KeyValuePair<string, string> pair in expected)
+            {
+                Assert.Equal(pair.Value, metadata.GetCSharpVariableType(pair.Key));
+            }
         }
     }
 }
