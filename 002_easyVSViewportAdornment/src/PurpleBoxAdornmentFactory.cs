@@ -1,4 +1,5 @@
 using System.ComponentModel.Composition;
+using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Formatting;
 using Microsoft.VisualStudio.Utilities;
@@ -27,6 +28,9 @@ namespace easyVSViewportAdornment
         [Order(After = PredefinedAdornmentLayers.Caret)]
         public AdornmentLayerDefinition editorAdornmentLayer = null;
 
+        [Import]
+        internal IVsEditorAdaptersFactoryService editorAdaptersFactoryService = null;
+
         #region IWpfTextViewCreationListener Members
 
         /// <summary>
@@ -35,6 +39,7 @@ namespace easyVSViewportAdornment
         /// <param name="textView">The <see cref="IWpfTextView"/> upon which the adornment should be placed</param>
         public void TextViewCreated(IWpfTextView textView)
         {
+            new ViewportAdornment(this.editorAdaptersFactoryService.GetViewAdapter(textView));
         }
 
         #endregion

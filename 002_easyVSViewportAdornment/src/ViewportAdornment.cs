@@ -3,7 +3,11 @@ using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using System.Windows.Controls;
+using System.Xml;
+using System.Xml.Linq;
 
 namespace easyVSViewportAdornment
 {
@@ -20,6 +24,51 @@ namespace easyVSViewportAdornment
             if (this.wpfTextView == null)
                 return;
             this.adornmentLayer = this.wpfTextView.GetAdornmentLayer("easyVSViewportAdornment");
+            this.wpfTextView.LayoutChanged += (sender, e) => this.AddAdornment(this.GetCommentDetails());
+        }
+
+        /// <summary>
+        /// One CommentDetail for each well-formed run of `///` lines in the view's current text,
+        /// its lines counted from the first visible line.
+        /// </summary>
+        public List<CommentDetail> GetCommentDetails()
+        {
+            var details = new List<CommentDetail>();
+            var snapshot = this.wpfTextView.TextSnapshot;
+            int firstVisible = snapshot.GetLineNumberFromPosition(this.wpfTextView.TextViewLines.FirstVisibleLine.Start);
+            int start = -1;
+            var xml = new StringBuilder();
+            for (int i = 0; i <= snapshot.LineCount; i++)
+            {
+                string text = i < snapshot.LineCount ? snapshot.GetLineFromLineNumber(i).GetText().TrimStart() : "";
+                if (text.StartsWith("///"))
+                {
+                    start = start < 0 ? i : start;
+                    xml.AppendLine(text.Substring(3));
+                    continue;
+                }
+                if (start >= 0)
+                {
+                    try
+                    {
+                        var root = XElement.Parse("<doc>" + xml + "</doc>");
+                        details.Add(new CommentDetail
+                        {
+                            Summary = ((string)root.Element("summary"))?.Trim(),
+                            Parameters = root.Elements("param").Select(p => new KeyValuePair<String, String>((string)p.Attribute("name"), p.Value.Trim())).ToList(),
+                            Remark = ((string)root.Element("remarks"))?.Trim(),
+                            StartLine = start - firstVisible,
+                            EndLine = i - firstVisible
+                        });
+                    }
+                    catch (XmlException)
+                    {
+                    }
+                }
+                start = -1;
+                xml.Clear();
+            }
+            return details;
         }
 
         public IWpfTextView GetWpfTextView(IVsTextView view)
