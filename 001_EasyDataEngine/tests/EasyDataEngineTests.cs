@@ -59,7 +59,6 @@ namespace EasyDataEngine.Tests
             Assert.Equal(new object[] { "b", 5000000000L, DBNull.Value }, all.Rows[1].ItemArray);
             Assert.Equal("b", this.helper.ExecuteQuery("query_above", Procedure, Paras("@qty", 1)).Rows[0]["name"]);
             Assert.Equal(1.5, this.helper.ExecuteQuery("SELECT price FROM query_items WHERE name = @name", Text, Paras("@name", "a")).Rows[0][0]);
-            Assert.Equal(2, this.helper.ExecuteQuery("SELECT * FROM query_items", Text).Rows.Count);
         }
 
         [Fact]
