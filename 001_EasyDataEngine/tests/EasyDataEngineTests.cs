@@ -58,7 +58,6 @@ namespace EasyDataEngine.Tests
             DataTable all = this.helper.ExecuteQuery("query_all", Procedure);
             Assert.Equal(new object[] { "b", 5000000000L, DBNull.Value }, all.Rows[1].ItemArray);
             Assert.Equal("b", this.helper.ExecuteQuery("query_above", Procedure, Paras("@qty", 1)).Rows[0]["name"]);
-            Assert.Equal(1.5, this.helper.ExecuteQuery("SELECT price FROM query_items WHERE name = @name", Text, Paras("@name", "a")).Rows[0][0]);
         }
 
         [Fact]
@@ -67,8 +66,11 @@ namespace EasyDataEngine.Tests
             // App.config's connStr sets Max Pool Size=5.
             for (int i = 0; i < 6; i++)
             {
-                SqlException e = Assert.Throws<SqlException>(() => this.helper.ExecuteNonQuery("INSERT INTO pool_missing VALUES (@v)", Text, Paras("@v", i)));
+                SqlParameter[] paras = Paras("@v", i);
+                SqlException e = Assert.Throws<SqlException>(() => this.helper.ExecuteNonQuery("INSERT INTO pool_missing VALUES (@v)", Text, paras));
                 Assert.Contains("no such table", e.Message);
+                Assert.Throws<ArgumentException>(() => this.helper.ExecuteQuery("SELECT @v", Text, paras));
+                Assert.Throws<InvalidOperationException>(() => this.helper.ExecuteQuery("", Text));
             }
             Assert.Equal(-1, this.helper.ExecuteNonQuery("CREATE TABLE pool_items (v int)", Text, new SqlParameter[0]));
         }

@@ -85,17 +85,19 @@ namespace EasyDataEngine.SqlServer
         {
             DataTable dt = new DataTable();
 
-            conn = GetConn();
-            conn.Open();
-            cmd = new SqlCommand(sqlStr, conn);
-            cmd.CommandType = ct;
-            // CloseConnection ties the connection's lifetime to the reader, so disposing the
-            // reader closes the connection.
-            using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+            using (conn = GetConn())
             {
-                // Load reads all rows before the reader is disposed, so the returned table needs
-                // no open connection.
-                dt.Load(sdr);
+                conn.Open();
+                cmd = new SqlCommand(sqlStr, conn);
+                cmd.CommandType = ct;
+                // CloseConnection ties the connection's lifetime to the reader, so disposing the
+                // reader closes the connection.
+                using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+                {
+                    // Load reads all rows before the reader is disposed, so the returned table needs
+                    // no open connection.
+                    dt.Load(sdr);
+                }
             }
             return dt;
         }
@@ -107,14 +109,16 @@ namespace EasyDataEngine.SqlServer
         public DataTable ExecuteQuery(string sqlStr, CommandType ct, SqlParameter[] paras)
         {
             DataTable dt = new DataTable();
-            conn = GetConn();
-            conn.Open();
-            cmd = new SqlCommand(sqlStr, conn);
-            cmd.CommandType = ct;
-            cmd.Parameters.AddRange(paras);
-            using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+            using (conn = GetConn())
             {
-                dt.Load(sdr);
+                conn.Open();
+                cmd = new SqlCommand(sqlStr, conn);
+                cmd.CommandType = ct;
+                cmd.Parameters.AddRange(paras);
+                using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+                {
+                    dt.Load(sdr);
+                }
             }
             return dt;
         }
