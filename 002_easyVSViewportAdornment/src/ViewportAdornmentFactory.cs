@@ -16,7 +16,7 @@ namespace easyVSViewportAdornment
     [Export(typeof(IWpfTextViewCreationListener))]
     [ContentType("text")]
     [TextViewRole(PredefinedTextViewRoles.Document)]
-    internal sealed class PurpleBoxAdornmentFactory : IWpfTextViewCreationListener
+    internal sealed class ViewportAdornmentFactory : IWpfTextViewCreationListener
     {
         /// <summary>
         /// Defines the adornment layer for the adornment. This layer is ordered
