@@ -100,17 +100,16 @@ namespace easyVSViewportAdornment
                 // line height give 75; equal lines give zero height.
                 commentUI.Height = (line.EndLine - line.StartLine) * this.wpfTextView.LineHeight;
 
-                CommentUI adornment = commentUI;
-                Canvas.SetLeft(adornment, this.wpfTextView.ViewportLeft);
+                Canvas.SetLeft(commentUI, this.wpfTextView.ViewportLeft);
                 // Top is counted from the viewport top, so line 4 at a 15-unit line height sits 60
                 // below it, whatever the scroll position.
-                Canvas.SetTop(adornment, this.wpfTextView.ViewportTop + line.StartLine * this.wpfTextView.LineHeight);
+                Canvas.SetTop(commentUI, this.wpfTextView.ViewportTop + line.StartLine * this.wpfTextView.LineHeight);
                 // With owner-controlled positioning the editor never moves or removes these panels
                 // itself; only this class does.
                 this.adornmentLayer.AddAdornment(
                     AdornmentPositioningBehavior.OwnerControlled,
                     null,
-                    null, adornment: adornment, removedCallback:null);
+                    null, commentUI, null);
             }
         }
     }
