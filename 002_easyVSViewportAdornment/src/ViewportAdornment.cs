@@ -92,18 +92,18 @@ namespace easyVSViewportAdornment
             // time.
             this.adornmentLayer.RemoveAllAdornments();
 
-            foreach (var line in details)
+            foreach (var detail in details)
             {
                 var commentUI = new CommentUI();
-                commentUI.Summary = line.Summary;
+                commentUI.Summary = detail.Summary;
                 // Height spans EndLine minus StartLine lines, e.g. lines 4 to 9 with a 15-unit
                 // line height give 75; equal lines give zero height.
-                commentUI.Height = (line.EndLine - line.StartLine) * this.wpfTextView.LineHeight;
+                commentUI.Height = (detail.EndLine - detail.StartLine) * this.wpfTextView.LineHeight;
 
                 Canvas.SetLeft(commentUI, this.wpfTextView.ViewportLeft);
                 // Top is counted from the viewport top, so line 4 at a 15-unit line height sits 60
                 // below it, whatever the scroll position.
-                Canvas.SetTop(commentUI, this.wpfTextView.ViewportTop + line.StartLine * this.wpfTextView.LineHeight);
+                Canvas.SetTop(commentUI, this.wpfTextView.ViewportTop + detail.StartLine * this.wpfTextView.LineHeight);
                 // With owner-controlled positioning the editor never moves or removes these panels
                 // itself; only this class does.
                 this.adornmentLayer.AddAdornment(
